@@ -16,7 +16,7 @@ class BlockCounter
     private string BlockId;
     private double multiplier=0;
     private int callcounter=0;
-    private ArrayList CallList;
+    private ArrayList CallList = new ArrayList();
 
     [ DllImport("kernel32.dll", CharSet=CharSet.Auto, ExactSpelling=false)]
     static extern bool QueryPerformanceCounter(out long lpPerformanceCount);

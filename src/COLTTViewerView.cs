@@ -7,6 +7,7 @@ using System.Resources;
 using System.Xml;
 using System.Windows.Forms;
 using System.Collections.Generic;
+using COLTTViewer;
 
 /////////////////////////////////////////////////////////////////////////////
 // COLTTViewerView
@@ -355,6 +356,7 @@ public void InitializeComponent()
     pmcFilterHostCtl            = new ToolStripControlHost(pmcFilterList);
     pmcFilterHostCtl.Anchor     = AnchorStyles.Top | AnchorStyles.Left;
     pmcFilterHostCtl.AutoSize   = false;
+    pmcFilterHostCtl.ControlAlign = ContentAlignment.TopLeft;
     pmcFilterDD                 = new ToolStripDropDown();
     pmcFilterDD.Anchor          = AnchorStyles.Top | AnchorStyles.Left;
     pmcFilterDD.Items.Add(pmcFilterHostCtl);
@@ -367,6 +369,7 @@ public void InitializeComponent()
     nameFilterHostCtl           = new ToolStripControlHost(nameFilterList);
     nameFilterHostCtl.Anchor    = AnchorStyles.Top | AnchorStyles.Left;
     nameFilterHostCtl.AutoSize  = false;
+    nameFilterHostCtl.ControlAlign = ContentAlignment.TopLeft;
     nameFilterDD                = new ToolStripDropDown();
     nameFilterDD.Anchor         = AnchorStyles.Top | AnchorStyles.Left;
     nameFilterDD.Items.Add(nameFilterHostCtl);
@@ -379,6 +382,7 @@ public void InitializeComponent()
     methodFilterHostCtl         = new ToolStripControlHost(methodFilterList);
     methodFilterHostCtl.Anchor  = AnchorStyles.Top | AnchorStyles.Left;
     methodFilterHostCtl.AutoSize = false;
+    methodFilterHostCtl.ControlAlign = ContentAlignment.TopLeft;
     methodFilterDD              = new ToolStripDropDown();
     methodFilterDD.Anchor       = AnchorStyles.Top | AnchorStyles.Left;
     methodFilterDD.Items.Add(methodFilterHostCtl);
@@ -414,6 +418,7 @@ public void InitializeComponent()
     filterStrip.Items.Add(nameFilter);
     filterStrip.Items.Add(AndLabel2);
     filterStrip.Items.Add(methodFilter);
+    filterStrip.Items.Add(bnClearFilters);
     filterStripPanel          = new ToolStripPanel();
     filterStripPanel.Dock     = DockStyle.Top;
     filterStripPanel.Visible  = false;
@@ -699,6 +704,19 @@ public bool Search(TreeNode treeNode)
 }
 
 
+public bool Search(string sSearchText, bool bMatchCase, bool bMatchWords)
+{
+    m_sSearchText = sSearchText;
+    m_bMatchCase = bMatchCase;
+    m_bMatchWords = bMatchWords;
+    string sPattern = Regex.Escape(sSearchText);
+    if (bMatchWords)
+        sPattern = @"\b" + sPattern + @"\b";
+    m_rSearchEx = new Regex(sPattern, bMatchCase ? RegexOptions.None : RegexOptions.IgnoreCase);
+    m_tnCurrent = null;
+    return FindNext();
+}
+
 public bool FindNext()
 {
     IEnumerator myEnumerator;
@@ -886,9 +904,8 @@ public void dgvFilterItemSelected(object sender, DataGridViewCellEventArgs e, Li
                 ciFilter = lFilter.Count;
                 for (i = 1;i < ciFilter;i++)
                 {
-                    // This compares boxed objects by reference, so it only matches when Value is
-                    // the same boxed instance as FalseValue.
-                    if (cell.Value != cell.FalseValue)
+                    // Compared by value, since the committed value may be a new boxed bool.
+                    if (!object.Equals(cell.Value, cell.FalseValue))
                         v = true;
                     else
                         v = false;
@@ -898,7 +915,7 @@ public void dgvFilterItemSelected(object sender, DataGridViewCellEventArgs e, Li
             else
             {
                 fstate = lFilter[e.RowIndex].myEditState;
-                if (cell.Value == cell.FalseValue)
+                if (object.Equals(cell.Value, cell.FalseValue))
                 {
                 switch (fstate)
                 {
@@ -914,7 +931,7 @@ public void dgvFilterItemSelected(object sender, DataGridViewCellEventArgs e, Li
                         break;
                 }
                 }
-                else if (cell.Value == cell.TrueValue)
+                else if (object.Equals(cell.Value, cell.TrueValue))
                 {
                     // Called when a row has just been checked
                     switch (fstate)
@@ -961,7 +978,7 @@ public void dgvFilterItemSelected(object sender, DataGridViewCellEventArgs e, Ar
                 ciFilter = alFilterChkd.Count;
                 for (i = 1;i < ciFilter;i++)
                 {                    
-                    if (cell.Value == cell.FalseValue)
+                    if (object.Equals(cell.Value, cell.FalseValue))
                         v = cell.FalseValue;
                     else
                         v = cell.TrueValue;
@@ -972,7 +989,7 @@ public void dgvFilterItemSelected(object sender, DataGridViewCellEventArgs e, Ar
             else
             {
                 // alFilterChkd should have the same size as the grid's rows
-                if (cell.Value == cell.FalseValue)
+                if (object.Equals(cell.Value, cell.FalseValue))
                 {
                     iState = (int)(filterstate)(alFilterChkd[e.RowIndex]);
                     switch (iState)
@@ -989,7 +1006,7 @@ public void dgvFilterItemSelected(object sender, DataGridViewCellEventArgs e, Ar
                         break;
                     }
                 }
-                else if (cell.Value == cell.TrueValue)
+                else if (object.Equals(cell.Value, cell.TrueValue))
                 {
                     iState = (int)(filterstate)(alFilterChkd[e.RowIndex]);
                     // Called when a row has just been checked
@@ -1178,14 +1195,16 @@ public void bgMapXmltoTreeView_DoWork(object sender, DoWorkEventArgs e)
 }
 
 /// <summary>
-/// Runs on the UI thread. The nodes are copied into an array before AddRange because a node cannot
-/// belong to two collections; AddRange moves them out of m_bgTreeNode. EndUpdate matches the
-/// BeginUpdate in MapXmltoTreeView.
+/// Runs on the UI thread. The nodes are copied into an array and taken out of m_bgTreeNode before
+/// AddRange because a node cannot belong to two collections; AddRange does not remove them, and a
+/// later clear of m_bgTreeNode would detach them from the tree. EndUpdate matches the BeginUpdate
+/// in MapXmltoTreeView.
 /// </summary>
 public void bgMapXmltoTreeView_Completed(object sender, RunWorkerCompletedEventArgs e)
 {
     TreeNode[] m_tnChildren = new TreeNode[m_bgTreeNode.Nodes.Count];
     m_bgTreeNode.Nodes.CopyTo(m_tnChildren, 0);
+    m_bgTreeNode.Nodes.Clear();
     COLTTLogTree.Nodes.AddRange(m_tnChildren);
 
     UpdateFilter(pmcFilterHostCtl, m_FilterPMCs, m_FilterPMCsChkd);             
@@ -1339,6 +1358,26 @@ public void OnMethodDropDownClosed(object sender, EventArgs e)
 public void OnOtherDropDownClosed(object sender, EventArgs e)
 {
     OnFilterDropDownClosed(sender, m_FilterOthersChkd, filter.other);
+}
+
+private void OnFilterDropDownClosed(object sender, ArrayList alChkd, filter eFilter)
+{
+    // Pending ticks reach the states only once the grid's edit ends.
+    ToolStripControlHost host = (ToolStripControlHost)((ToolStripDropDownButton)sender).DropDown.Items[0];
+    ((DataGridView)host.Control).EndEdit();
+    if (FilterNeedsToBeApplied(alChkd))
+    {
+        for (int i = 1; i < alChkd.Count; i++)
+        {
+            if ((filterstate)alChkd[i] == filterstate.newlychecked)
+                alChkd[i] = filterstate.@checked;
+            else if ((filterstate)alChkd[i] == filterstate.newlyunchecked)
+                alChkd[i] = filterstate.@unchecked;
+            else if ((filterstate)alChkd[i] == filterstate.newlyindeterminate)
+                alChkd[i] = filterstate.indeterminate;
+        }
+        ApplyFilter(eFilter);
+    }
 }
 
 /// <summary>

@@ -96,6 +96,14 @@ partial class MainWindow : Form
     private int m_iSavedSearchCapacity;
     #endregion
 
+    [STAThread]
+    static void Main(string[] args)
+    {
+        MainWindow mainWindow = new MainWindow();
+        mainWindow.ProcessCommandLine(args);
+        Application.Run(mainWindow);
+    }
+
     #region Constructor
     public MainWindow()
     {
@@ -269,10 +277,10 @@ partial class MainWindow : Form
         VtileMenuItem = new MenuItem("Tile Vertical", new EventHandler(this.MenuItemHandler));
         statusbarMenuItem = new MenuItem("Status bar", new EventHandler(this.MenuItemHandler));
         statusbarMenuItem.Checked = true;
-        windowMenuItem = new MenuItem("Window", new MenuItem[] { cascadeMenuItem, HtileMenuItem, VtileMenuItem });
+        windowMenuItem = new MenuItem("Window", new MenuItem[] { cascadeMenuItem, HtileMenuItem, VtileMenuItem, statusbarMenuItem });
 
         // Help submenu
-        helpTopicsMenuItem = new MenuItem("Help Topics", new EventHandler(this.MenuItemHandler));
+        helpTopicsMenuItem = new MenuItem("Help Topics", new EventHandler(this.MenuItemHandler), Shortcut.F1);
         helpAboutMenuItem = new MenuItem("About COLTT Viewer", new EventHandler(this.MenuItemHandler));
         helpMenuItem = new MenuItem("Help", new MenuItem[] { helpTopicsMenuItem, helpAboutMenuItem });
 
@@ -408,7 +416,7 @@ partial class MainWindow : Form
 
     private void HelpTopics()
     {
-        Help.ShowHelp(this, "help\\COLTViewer.chm");
+        Help.ShowHelp(this, helpProvider1.HelpNamespace);
     }
     #region Print Handling
 
@@ -603,6 +611,17 @@ partial class MainWindow : Form
             }
         }
 
+    }
+
+    private void SavedSearchSelected(object sender, EventArgs e)
+    {
+        ComboBox findText = (ComboBox)sender;
+        FindDialog dlg = (FindDialog)findText.FindForm();
+        if (findText.SelectedIndex >= 0)
+        {
+            dlg.cbMatchCase.Checked = m_MatchCaseList[findText.SelectedIndex];
+            dlg.cbWholeWords.Checked = m_MatchWordsList[findText.SelectedIndex];
+        }
     }
 
     private void FindNext()
