@@ -456,9 +456,8 @@ public void ClosingHandler(object sender, CancelEventArgs e)
 
 public void ClosedHandler(object sender, EventArgs e)
 {
-    // The closing window is checked while it may still be in MdiChildren, so the items are
-    // disabled only when the count is already zero.
-    if (mainWin.MdiChildren.Length == 0)
+    // The closing window may still be in MdiChildren, so it is counted as gone.
+    if (!Array.Exists(mainWin.MdiChildren, child => child != this))
         mainWin.DisableItems();
 }
 

@@ -115,6 +115,7 @@ partial class MainWindow : Form
         //
         InitializeComponent();
         documentCount = 0;
+        DisableItems();
     }
     #endregion
     #region Dispose Code
@@ -551,7 +552,6 @@ partial class MainWindow : Form
 
     private void New()
     {
-        if (ActiveMdiChild == null) EnableItems();
         CreateDocument();
     }
 
@@ -714,6 +714,7 @@ partial class MainWindow : Form
     {
         // Every document is built with the shared main window, which the document uses to report
         // its progress.
+        if (ActiveMdiChild == null) EnableItems();
         COLTTViewerDoc d = new COLTTViewerDoc(parentWindow);
         documentCount++;
         return d;

@@ -182,6 +182,28 @@ public class ViewerTests
     }
 
     [Fact]
+    public void CloseAndWindowMenuAreThereOnlyWhileALogIsOpen()
+    {
+        using (MainWindow empty = new MainWindow())
+        {
+            Assert.False(empty.Menu.MenuItems[0].MenuItems[1].Visible);
+            Assert.False(empty.Menu.MenuItems[2].Visible);
+        }
+        using (MainWindow main = Open("viewer-close.log", Log))
+        {
+            MenuItem close = main.Menu.MenuItems[0].MenuItems[1];
+            MenuItem window = main.Menu.MenuItems[2];
+            Assert.True(close.Visible);
+            Assert.True(window.Visible);
+            close.PerformClick();
+            Application.DoEvents();
+            Assert.Empty(main.MdiChildren);
+            Assert.False(close.Visible);
+            Assert.False(window.Visible);
+        }
+    }
+
+    [Fact]
     public void StatusBarMenuItemTogglesTheStatusStrip()
     {
         using (MainWindow main = Open("viewer-status.log", Log))
