@@ -1052,10 +1052,23 @@ public void bnClearFilters_Click(object sender, EventArgs e)
     ResetFilter(pmcFilterList, m_FilterPMCsChkd);
     ResetFilter(nameFilterList, m_FilterNamesChkd);
     ResetFilter(methodFilterList, m_FilterMethodsChkd);
+    ClearFilterMarks(COLTTLogTree.Nodes);
     this.mainWin.ProgressComplete(this.m_iWorkDone);
     
     COLTTLogTree.EndUpdate();
     FilteredTree.EndUpdate();
+}
+
+/// <summary>
+/// Clears the marks that applied filters left on the nodes, children included.
+/// </summary>
+public void ClearFilterMarks(TreeNodeCollection tnc)
+{
+    foreach (TreeNode tn in tnc)
+    {
+        ((FilterInfo)tn.Tag).myActiveFilters = 0;
+        ClearFilterMarks(tn.Nodes);
+    }
 }
 
 private void ApplyFilter(TreeNode tree, TreeNodeCollection filtered, ArrayList alChkdValues, filter eFilter)

@@ -178,6 +178,14 @@ public class ViewerTests
             Assert.Equal(2, Tree(main).Nodes.Count);
             Assert.Same(Tree(main), Tree(main).Nodes[1].TreeView);
             Assert.Equal(true, grid.Rows[1].Cells[0].Value);
+
+            ToolStripDropDownButton method = strip.Items.OfType<ToolStripDropDownButton>().Single(b => b.Text == "Method");
+            grid = (DataGridView)((ToolStripControlHost)method.DropDown.Items[0]).Control;
+            grid.Rows[0].Cells[0].Value = false;
+            grid.Rows.Cast<DataGridViewRow>().Single(r => "ICapeUnit::Calculate".Equals(r.Cells[1].Value)).Cells[0].Value = true;
+            view.OnMethodDropDownClosed(method, EventArgs.Empty);
+            Assert.Equal("Showing 5 of 8 nodes", Status(main));
+            Assert.Equal("Unit <Mixer 1> : Call to ICapeUnit::Calculate", Tree(main).Nodes.Cast<TreeNode>().Single().Text);
         }
     }
 
