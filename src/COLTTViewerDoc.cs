@@ -80,7 +80,7 @@ internal class COLTTViewerDoc : XmlDocument, IDisposable
         String sPMCName = null;
         bool bArgFollows = false;
         bool bRetFollows = false;
-        String funcName = null;
+        String funcName = "";
         bool bPropSet = false;
         bool bValidate = false;
         myFileName = fileName;
@@ -109,7 +109,7 @@ internal class COLTTViewerDoc : XmlDocument, IDisposable
             int iLineNumber=0;
 			try
 			{
-				StreamReader myStream = File.OpenText(fileName);
+				using (StreamReader myStream = File.OpenText(fileName))
                 while ((strTemp = myStream.ReadLine()) != null)
                 {
                     // Only a line of exactly one space is skipped; an empty line still falls
@@ -122,8 +122,8 @@ internal class COLTTViewerDoc : XmlDocument, IDisposable
                     {
                         
                         // A call that arrives while return values are still being collected first
-                        // drops one level off the stack.
-                        if (bRetFollows)
+                        // drops one level off the stack, but never the root.
+                        if (bRetFollows && stackElement.Count > 1)
                         {
                             stackElement.Pop();
                         }
@@ -256,7 +256,10 @@ internal class COLTTViewerDoc : XmlDocument, IDisposable
                         {
                             bPropSet = false;
                         }
-                        stackElement.Pop();
+                        // The root stays, so a return with no open call, as in a trace that
+                        // starts mid-call, leaves the lines after it under the root.
+                        if (stackElement.Count > 1)
+                            stackElement.Pop();
                     }
                     else if (strTemp.Contains(": Error ret"))
                     {
@@ -266,8 +269,9 @@ internal class COLTTViewerDoc : XmlDocument, IDisposable
                         xmlErrorElement.SetAttribute("value", strTemp);
                         ((XmlElement)stackElement.Peek()).AppendChild(xmlErrorElement);
                         // Error ret ends the call the way Return from does: the error stays inside
-                        // the func, then the func is popped.
-                        stackElement.Pop();
+                        // the func, then the func is popped, but never the root.
+                        if (stackElement.Count > 1)
+                            stackElement.Pop();
                     }
                     else if (strTemp.Contains(": Error in"))
                     {

@@ -645,6 +645,7 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
                     {
                         tnCurNode.ImageIndex = 3;
                         tnCurNode.SelectedImageIndex = 3;
+                        fHasNodeOfInterest = true;
                     }
                 
                 }    
@@ -653,9 +654,8 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
         }
         while (ienum.MoveNext());
  
-        // fNodeOfInterest holds the result for the last element that had children, so an error
-        // deep under an earlier sibling may not reach this return value. fHasNodeOfInterest only
-        // covers errors at this level.
+        // fNodeOfInterest holds the result for the last element that had children;
+        // fHasNodeOfInterest covers errors at this level and under any element of it.
         if (fHasNodeOfInterest || fNodeOfInterest)
             return true;
     }
@@ -1352,7 +1352,7 @@ public void OnMethodCellValueChanged(object sender, DataGridViewCellEventArgs e)
 public void OnOtherCellValueChanged(object sender, DataGridViewCellEventArgs e)
 {
     if (e.ColumnIndex == 0)
-        dgvFilterItemSelected(sender, e, m_methodFilterList);
+        dgvFilterItemSelected(sender, e, m_FilterOthersChkd);
 }
 
 public void OnPmcDropDownClosed(object sender, EventArgs e)

@@ -610,7 +610,7 @@ partial class MainWindow : Form
                 MessageBox.Show("Nothing to search for...", "", MessageBoxButtons.OK);
             }
         }
-
+        dlg.Dispose();
     }
 
     private void SavedSearchSelected(object sender, EventArgs e)

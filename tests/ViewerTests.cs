@@ -64,6 +64,18 @@ public class ViewerTests
             Assert.Equal(2, roots[1].ImageIndex);
             Assert.Empty(roots[1].Nodes);
         }
+
+        // A first call line that no pattern reads must not lose the rest of the file; a failed
+        // read's message box is closed so that the test goes on.
+        System.Windows.Forms.Timer dismiss = new System.Windows.Forms.Timer { Interval = 50 };
+        dismiss.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+        dismiss.Start();
+        using (MainWindow main = Open("viewer-unread.log", "no pattern: Call to x()\nno pattern: Return from x\n" + Log))
+        {
+            dismiss.Stop();
+            Assert.Equal("Loaded: 9 nodes", Status(main));
+            Assert.Equal("Unit <Mixer 1> : Call to ICapeUnit::Calculate", Tree(main).Nodes[1].Text);
+        }
     }
 
     [Fact]
