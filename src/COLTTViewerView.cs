@@ -654,9 +654,8 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
         }
         while (ienum.MoveNext());
  
-        // fNodeOfInterest holds the result for the last element that had children;
         // fHasNodeOfInterest covers errors at this level and under any element of it.
-        if (fHasNodeOfInterest || fNodeOfInterest)
+        if (fHasNodeOfInterest)
             return true;
     }
     return false;                
