@@ -242,13 +242,13 @@ public class ViewerTests
     [Fact]
     public void HandlerExceptionKeepsItsNestedExceptionThroughSerialization()
     {
-        var thrown = new b.ModuleLoadExceptionHandlerException("load failed",
+        var thrown = new CrtImplementationDetails.ModuleLoadExceptionHandlerException("load failed",
             new InvalidOperationException("primary"), new ArgumentException("nested"));
         var formatter = new BinaryFormatter();
         var stream = new MemoryStream();
         formatter.Serialize(stream, thrown);
         stream.Position = 0;
-        var copy = (b.ModuleLoadExceptionHandlerException)formatter.Deserialize(stream);
+        var copy = (CrtImplementationDetails.ModuleLoadExceptionHandlerException)formatter.Deserialize(stream);
 
         Assert.Equal("nested", copy.NestedException.Message);
         string text = copy.ToString();

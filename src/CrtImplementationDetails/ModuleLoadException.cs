@@ -1,10 +1,10 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace b
+namespace CrtImplementationDetails
 {
     /// <summary>
-    /// Inside namespace b this type shadows System.Exception, so the other types here write
+    /// Inside CrtImplementationDetails this type shadows System.Exception, so the other types here write
     /// System.Exception in full.
     /// </summary>
     [Serializable]

@@ -3,7 +3,7 @@ using System.Security.Permissions;
 using System.Collections;
 using System.Runtime.ConstrainedExecution;
 using System.Runtime.CompilerServices;
-namespace b
+namespace CrtImplementationDetails
 {
     // Runs the registered cleanup handlers when the AppDomain is unloaded
     // or the process exits.
