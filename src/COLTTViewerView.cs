@@ -503,7 +503,7 @@ public void DisplayNextError()
     // m_ActiveErrorList is only set after loading completes, so calling this earlier throws.
     if ((m_ActiveErrorList.Count) > ErrorCount)
     {
-        DisplayedTree.SelectedNode = (TreeNode)m_ActiveErrorList[ErrorCount];
+        DisplayedTree.SelectedNode = m_ActiveErrorList[ErrorCount];
     }
     else
     {
@@ -571,9 +571,9 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
                 {
                     tnCurNode.ImageIndex = 2;
                     tnCurNode.SelectedImageIndex = 2;
-                    sPmcType = (string)e.GetAttribute("pmctype");
-                    sObject = (string)e.GetAttribute("object");
-                    sName = (string)e.GetAttribute("name");
+                    sPmcType = e.GetAttribute("pmctype");
+                    sObject = e.GetAttribute("object");
+                    sName = e.GetAttribute("name");
                     tnCurNode.Text = sName;
                     
                     if ((e.GetAttribute("pmctype")).Length > 0)
@@ -592,21 +592,21 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
                 {
                     tnCurNode.ImageIndex = 0;
                     tnCurNode.SelectedImageIndex = 0;
-                    tnCurNode.Text = (String)e.GetAttribute("value");
+                    tnCurNode.Text = e.GetAttribute("value");
                     filterinfo.SetNodeType(nodeType.info);
                     
                     if (e.HasAttribute("name"))
-                        filterinfo.myFilters[(int)filter.method] = RecordFilterEntry((string)e.GetAttribute("name"), m_FilterMethods, m_FilterMethodsChkd);
+                        filterinfo.myFilters[(int)filter.method] = RecordFilterEntry(e.GetAttribute("name"), m_FilterMethods, m_FilterMethodsChkd);
                     if (e.HasAttribute("pmctype"))
-                        filterinfo.myFilters[(int)filter.pmc] = RecordFilterEntry((string)e.GetAttribute("pmctype"), m_FilterPMCs, m_FilterPMCsChkd);
+                        filterinfo.myFilters[(int)filter.pmc] = RecordFilterEntry(e.GetAttribute("pmctype"), m_FilterPMCs, m_FilterPMCsChkd);
                     if (e.HasAttribute("object"))
-                        filterinfo.myFilters[(int)filter.name] = RecordFilterEntry((string)e.GetAttribute("object"), m_FilterNames, m_FilterNamesChkd);
+                        filterinfo.myFilters[(int)filter.name] = RecordFilterEntry(e.GetAttribute("object"), m_FilterNames, m_FilterNamesChkd);
                 }
                 else if (e.LocalName == "error")
                 {
                     tnCurNode.ImageIndex = 1;
                     tnCurNode.SelectedImageIndex = 1;
-                    tnCurNode.Text = (String)e.GetAttribute("value");
+                    tnCurNode.Text = e.GetAttribute("value");
                     fHasNodeOfInterest = true;
                     filterinfo.SetNodeType(nodeType.error);
                     m_ErrorList.Add(tnCurNode);
@@ -615,7 +615,7 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
                 {
                     tnCurNode.ImageIndex = 5;
                     tnCurNode.SelectedImageIndex = 5;
-                    tnCurNode.Text = (String)e.GetAttribute("name");
+                    tnCurNode.Text = e.GetAttribute("name");
                     filterinfo.SetNodeType(nodeType.arg);
                     if (e.GetAttribute("direc").Equals("out"))
                     {
@@ -627,7 +627,7 @@ public bool MapXmltoTreeView(IEnumerator ienum, TreeNodeCollection tree, Backgro
                 {
                     tnCurNode.ImageIndex = 4;
                     tnCurNode.SelectedImageIndex = 4;
-                    tnCurNode.Text = (String)e.GetAttribute("value");
+                    tnCurNode.Text = e.GetAttribute("value");
                     filterinfo.SetNodeType(nodeType.argval);
                 }
             }
@@ -732,7 +732,7 @@ public bool FindNext()
     // When nothing is found the position resets, so the next search starts from the top of the
     // tree.
     if (!(fFound))
-        m_tnCurrent = (TreeNode)null;
+        m_tnCurrent = null;
     
     return fFound;
 }
@@ -740,7 +740,7 @@ public bool FindNext()
 
 public bool CanFindNext()
 {
-    if (m_rSearchEx == (Regex)null)
+    if (m_rSearchEx == null)
         return false;
     return true;
 }

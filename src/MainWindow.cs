@@ -476,11 +476,11 @@ partial class MainWindow : Form
     }
 
     /// <summary>
-    /// Casts without a null check, so this throws when no child window is active.
+    /// Has no null check, so this throws when no child window is active.
     /// </summary>
     private void CloseView()
     {
-        ((COLTTViewerView)ActiveMdiChild).Close();
+        ActiveMdiChild.Close();
     }
 
     private void TileHorizontal()
