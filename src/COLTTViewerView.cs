@@ -112,9 +112,8 @@ internal partial class COLTTViewerView : System.Windows.Forms.Form
         
         public TreeNode Add(string label)
         {
-            TreeNode tnTemp = new TreeNode(label);
-            tn = tnTemp;
-            return tnTemp;
+            tn = new TreeNode(label);
+            return tn;
         }
         
         #region IDISPOSABLE interface implementation
@@ -265,9 +264,7 @@ public COLTTViewerView(COLTTViewerDoc doc, MainWindow parent)
         RecordFilterEntry("Info Messages", m_FilterOthers, m_FilterOthersChkd);
         RecordFilterEntry("MS COM Diagnostics", m_FilterOthers, m_FilterOthersChkd);
         
-        int nViews = doc.viewList.Count,
-            nDocID = doc.docID;
-        Text = "COLTTViewerDoc" + nDocID + ":"+nViews;
+        Text = "COLTTViewerDoc" + doc.docID + ":"+doc.viewList.Count;
         
         m_iWorkToBeDone = 0;
         m_iWorkDone = 0;
@@ -463,12 +460,10 @@ public void ClosedHandler(object sender, EventArgs e)
 
 public void ActivatedHandler(object sender, EventArgs e)
 {
-    // Grab the progress indicator
-    int WorkDone = this.m_iWorkDone;
     // When loading has finished, the finished progress is shown again whenever this window becomes
     // active.
-    if (WorkDone > 0)
-        mainWin.ProgressComplete(WorkDone);
+    if (m_iWorkDone > 0)
+        mainWin.ProgressComplete(m_iWorkDone);
 }
 
 public COLTTViewerDoc GetDocument()
@@ -496,14 +491,12 @@ public void CollapseAll()
 /// </summary>
 public void DisplayNextError()
 {
-    int ErrorCount;
     ++m_iCurrentError;
-    ErrorCount = m_iCurrentError;
     
     // m_ActiveErrorList is only set after loading completes, so calling this earlier throws.
-    if ((m_ActiveErrorList.Count) > ErrorCount)
+    if ((m_ActiveErrorList.Count) > m_iCurrentError)
     {
-        DisplayedTree.SelectedNode = m_ActiveErrorList[ErrorCount];
+        DisplayedTree.SelectedNode = m_ActiveErrorList[m_iCurrentError];
     }
     else
     {
