@@ -333,7 +333,7 @@ public void InitializeComponent()
     this.SuspendLayout();
     FilteredTree.Location       = new System.Drawing.Point(-1, -1);
     FilteredTree.Dock           = System.Windows.Forms.DockStyle.Fill;
-    FilteredTree.Name           = "COLTTLogTree";
+    FilteredTree.Name           = "FilteredTree";
     FilteredTree.TabIndex       = 0;
     FilteredTree.ImageList      = FilteredTreeImages;
     FilteredTree.AfterSelect   += new TreeViewEventHandler(COLTTLogTree_AfterSelect);
@@ -1206,10 +1206,10 @@ public void bgMapXmltoTreeView_DoWork(object sender, DoWorkEventArgs e)
 /// </summary>
 public void bgMapXmltoTreeView_Completed(object sender, RunWorkerCompletedEventArgs e)
 {
-    TreeNode[] m_tnChildren = new TreeNode[m_bgTreeNode.Nodes.Count];
-    m_bgTreeNode.Nodes.CopyTo(m_tnChildren, 0);
+    TreeNode[] tnChildren = new TreeNode[m_bgTreeNode.Nodes.Count];
+    m_bgTreeNode.Nodes.CopyTo(tnChildren, 0);
     m_bgTreeNode.Nodes.Clear();
-    COLTTLogTree.Nodes.AddRange(m_tnChildren);
+    COLTTLogTree.Nodes.AddRange(tnChildren);
 
     UpdateFilter(pmcFilterHostCtl, m_FilterPMCs, m_FilterPMCsChkd);             
     UpdateFilter(nameFilterHostCtl, m_FilterNames, m_FilterNamesChkd);          
