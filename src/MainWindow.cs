@@ -307,11 +307,11 @@ partial class MainWindow : Form
 
         #region Find caching initialization 
 
-        m_SearchStringList = new string[10];
-        m_MatchCaseList = new bool[10];
-        m_MatchWordsList = new bool[10];
-        m_iSearches = 0;
         m_iSavedSearchCapacity = 10;
+        m_SearchStringList = new string[m_iSavedSearchCapacity];
+        m_MatchCaseList = new bool[m_iSavedSearchCapacity];
+        m_MatchWordsList = new bool[m_iSavedSearchCapacity];
+        m_iSearches = 0;
 
         #endregion
 
