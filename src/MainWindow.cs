@@ -123,8 +123,7 @@ partial class MainWindow : Form
     {
         // Destructor runs only on an explicit dispose. The finally block makes sure
         // base.Dispose(true) still runs if Destructor throws.
-        if
-        (disposing)
+        if (disposing)
         {
             try
             {
@@ -648,8 +647,8 @@ partial class MainWindow : Form
     // the search information for later redisplay 
     //
     // If current search string is already recorded - only update its flags
-    // Place up to m_iSavedSearch capacity most recent searches in the list.
-    private void RecordSearch(string s, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bMatchCase, [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool bMatchWords)
+    // Place up to m_iSavedSearchCapacity most recent searches in the list.
+    private void RecordSearch(string s, bool bMatchCase, bool bMatchWords)
     {
         int i;
         // Matching ignores case, so "Error" and "error" share one slot. Searching again only

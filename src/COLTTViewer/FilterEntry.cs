@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using System.Runtime.InteropServices;
 
 # region Class comment
 /// <summary>
@@ -50,7 +49,6 @@ namespace COLTTViewer
         #endregion
 
         #region Equals method override
-        [return: MarshalAs(UnmanagedType.U1)]
         public override bool Equals(object obj)
         {
             // Two entries are equal when they are the same exact type and their labels match
@@ -67,7 +65,7 @@ namespace COLTTViewer
         #endregion
         #region CLR Wrappers
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
