@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 namespace CrtImplementationDetails
 {
     /// <summary>
-    /// Inside CrtImplementationDetails this type shadows System.Exception, so the other types here write
-    /// System.Exception in full.
+    /// Inside CrtImplementationDetails this type shadows System.Exception, so the other types here
+    /// write System.Exception in full.
     /// </summary>
     [Serializable]
     internal class Exception : System.Exception
